@@ -9,6 +9,10 @@ namespace Drarotro.Platform.CoreServices100
     [Guid(Guids.ILicense)]
     public interface ILicense
     {
+        /// <summary>
+        /// Time of the last run of the validation handlers, in local time.
+        /// </summary>
+        System.DateTime LastValidationDate { get; }
         void StartWorker();
     }
 

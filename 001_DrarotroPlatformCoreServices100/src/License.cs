@@ -2,6 +2,7 @@ using System;
 using System.Management;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace Drarotro.Platform.CoreServices100
 {
@@ -27,6 +28,9 @@ namespace Drarotro.Platform.CoreServices100
 
         public void StartWorker()
         {
+            licenseCheckCTS = new CancellationTokenSource();
+            CancellationToken token = licenseCheckCTS.Token;
+            Task.Factory.StartNew(() => TriggerLicenseCheck(token), token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
         }
 
         #endregion Public Methods
