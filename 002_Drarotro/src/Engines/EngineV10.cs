@@ -1,7 +1,5 @@
 using ErpBS100;
-using DRAROTRO.HumanResources.DiferencasAbonoFamilia2025V10.Helpers;
 using Drarotro.Entities;
-using Drarotro.Extensions.BusinessEntities;
 using Drarotro.Helpers;
 using StdBE100;
 using StdPlatBS100;
@@ -432,7 +430,7 @@ ORDER  BY F.Codigo
                     throw new OperationCanceledException();
                 }
 
-                progressHandler?.Invoke(this, new ProgressChangedEventArgs((int)(i += count), $"{val.Funcionario}/{val.NomeMes}"));
+                progressHandler?.Invoke(this, new ProgressChangedEventArgs((int)(i += 100f / count), $"{val.Funcionario}/{val.NomeMes}"));
 
                 // Valor antigo
                 var proc = factory.RecursosHumanos.Processamento.Edita(val.NumProc);

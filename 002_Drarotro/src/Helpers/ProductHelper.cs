@@ -45,9 +45,9 @@ namespace Drarotro.Helpers
                 return RegistryHelper.DrarotroInstancesV1010(linha)
                     .ToList();
             }
-            // An empty instance name opens the product key itself, whose subkeys are the
-            // instances; names containing SETUP in any case are dropped.
-            return RegistryHelper.DrarotroInstanceKey(versao, linha, string.Empty).GetSubKeyNames()
+            // The product key's subkeys are the instances; names containing SETUP in any case
+            // are dropped.
+            return RegistryHelper.DrarotroKey(versao, linha).GetSubKeyNames()
                 .Where(s => !s.ToUpper().Contains("SETUP"))
                 .ToList();
         }
