@@ -22,6 +22,7 @@ namespace Tests
             }
             Environment.SetEnvironmentVariable("PERCURSOSGE100", Folder);
             Environment.SetEnvironmentVariable("PERCURSOSGP100", null);
+            Drarotro.Platform.Runtime.RuntimeConfiguration.ConfigurationFolder = null;
         }
 
         public string Folder { get; }

@@ -1,5 +1,6 @@
 // Stand-in for the ERP V10 business engine (ErpBS100, RhpBE100): it opens a company's data file
-// (<CODE>.xml in the instance folder) and serves its queries, transactions and HR entities.
+// (<CODE>.xml in the instance folder) and serves its queries, transactions, HR entities and
+// accounting (Accounting.cs). One company is open at a time.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -38,10 +39,29 @@ namespace ErpBS100
 
         public ErpBSRecursosHumanos RecursosHumanos { get; }
 
+        public ErpBSContabilidade Contabilidade { get; }
+
         public ErpBS()
         {
             DSO = new ErpBSDSO(this);
             RecursosHumanos = new ErpBSRecursosHumanos(this);
+            Contabilidade = new ErpBSContabilidade(this);
+        }
+
+        public void AbreEmpresaTrabalho(StdBE100.StdBETipos.EnumTipoPlataforma tipoPlataforma, string empresa, string utilizador, string password, StdBE100.StdBETransaccao transaccao, string instancia, bool modoPersonalizacao)
+        {
+            AbreEmpresaTrabalho((int)tipoPlataforma, empresa, utilizador, password, transaccao, instancia, modoPersonalizacao);
+        }
+
+        public void FechaEmpresaTrabalho()
+        {
+            Company = null;
+            Contexto.EmpresaAberta = false;
+        }
+
+        public DataTable ConsultaDataTable(string sql)
+        {
+            return DSO.ConsultaDataTable(sql);
         }
 
         /// <summary>
@@ -58,7 +78,11 @@ namespace ErpBS100
             }
             Company = new CompanyData(Path.Combine(folder, empresa.Trim().ToUpperInvariant() + ".xml"));
             var row = DataStore.Rows(Company.Current, "Empresa").FirstOrDefault();
+            Contexto.CodEmp = empresa;
+            Contexto.EmpresaAberta = true;
             Contexto.MoedaBase = row == null ? "EUR" : DataStore.Text(row, "MoedaBase");
+            Contexto.MBaseCambioCompra = row == null ? 1 : (decimal)DataStore.Number(row, "MBaseCambioCompra");
+            Contexto.MAltCambioCompra = row == null ? 1 : (decimal)DataStore.Number(row, "MAltCambioCompra");
         }
 
         public void IniciaTransaccao()
@@ -85,7 +109,15 @@ namespace ErpBS100
 
     public class ErpBSContexto
     {
+        public string CodEmp { get; set; }
+
+        public bool EmpresaAberta { get; set; }
+
         public string MoedaBase { get; set; }
+
+        public decimal MBaseCambioCompra { get; set; }
+
+        public decimal MAltCambioCompra { get; set; }
     }
 
     public class ErpBSDSO

@@ -34,13 +34,6 @@ namespace StdBE100
     public class StdBETransaccao
     {
     }
-
-    public class StdBELoginDrarotro
-    {
-        public string Utilizador { get; set; }
-
-        public string Password { get; set; }
-    }
 }
 
 namespace AdmEngine100
@@ -52,7 +45,10 @@ namespace AdmEngine100
             OK = 0,
             UTILIZADOR_INEXISTENTE = 1,
             PASSWORD_INVALIDA = 2,
-            UTILIZADOR_DESATIVADO = 3
+            UTILIZADOR_DESATIVADO = 3,
+            ELogin_OK = OK,
+            ELogin_PwdErrada = PASSWORD_INVALIDA,
+            ELogin_Desativado = UTILIZADOR_DESATIVADO
         }
 
         private readonly DataSet platform;
@@ -111,6 +107,12 @@ namespace AdmBE100
 
 namespace StdPlatBS100
 {
+    public class StdBELoginDrarotro
+    {
+        public string Utilizador { get; set; }
+
+        public string Password { get; set; }
+    }
     public class StdBSConfApl
     {
         public string AbvtApl { get; set; }
@@ -136,6 +138,8 @@ namespace StdPlatBS100
 
         public StdBSAdministrador Administrador { get; private set; }
 
+        public StdBSFuncoesGlobais FuncoesGlobais { get; } = new StdBSFuncoesGlobais();
+
         /// <summary>
         /// Opens the instance's platform data; the platform stays uninitialized when the instance
         /// has none.
@@ -152,6 +156,22 @@ namespace StdPlatBS100
             Contexto = new StdBSContexto { TipoAmbiente = (StdBETipos.EnumTipoAmbiente)(int)(ambiente == null ? 0 : DataStore.Number(ambiente, "TipoAmbiente")) };
             Administrador = new StdBSAdministrador(platform);
             Inicializada = true;
+        }
+    }
+
+    public class StdBSFuncoesGlobais
+    {
+        /// <summary>
+        /// The stand-in's companies keep the calendar year as their accounting year.
+        /// </summary>
+        public int DaAnoContabilistico(string empresa, int mes, int ano)
+        {
+            return ano;
+        }
+
+        public string CriaGuid(bool comChavetas)
+        {
+            return comChavetas ? Guid.NewGuid().ToString("B").ToUpperInvariant() : Guid.NewGuid().ToString().ToUpperInvariant();
         }
     }
 
@@ -173,8 +193,11 @@ namespace StdPlatBS100
 
     public class StdBSAdministrador
     {
+        private readonly DataSet platform;
+
         internal StdBSAdministrador(DataSet platform)
         {
+            this.platform = platform;
             MotorAdm = new MotorAdm(platform);
             NovoMotorAdm = new NovoMotorAdm(platform);
         }
@@ -182,6 +205,12 @@ namespace StdPlatBS100
         public MotorAdm MotorAdm { get; }
 
         public NovoMotorAdm NovoMotorAdm { get; }
+
+        public bool UtilizadorAcedeAplicacao(string user, string aplicacao)
+        {
+            var row = PlatformData.User(platform, user);
+            return row != null && DataStore.InList(row, "Aplicacoes", aplicacao);
+        }
     }
 
     public class MotorAdm
@@ -226,6 +255,15 @@ namespace StdPlatBS100
         {
             var row = DataStore.Rows(platform, "Utilizadores").FirstOrDefault(r => string.Equals(DataStore.Text(r, "LoginWindows"), windowsUser, StringComparison.OrdinalIgnoreCase));
             return row == null ? null : new StdBELoginDrarotro { Utilizador = DataStore.Text(row, "Utilizador"), Password = DataStore.Text(row, "Password") };
+        }
+
+        /// <summary>
+        /// The user's Operacoes list holds the operations as "COMPANY:APP:OPERATION".
+        /// </summary>
+        public bool AcedeOperacao(string user, string empresa, string aplicacao, string operacao)
+        {
+            var row = PlatformData.User(platform, user);
+            return row != null && DataStore.InList(row, "Operacoes", $"{empresa}:{aplicacao}:{operacao}");
         }
     }
 

@@ -12,7 +12,9 @@ namespace Drarotro.Platform.Runtime
         public enum EnumPlatformType
         {
             OrgEmp = 0,
-            ProEmp = 1
+            ProEmp = 1,
+            Business = OrgEmp,
+            Professional = ProEmp
         }
 
         /// <summary>

@@ -51,25 +51,19 @@ namespace Tests.CoreServices
         [Fact]
         public void InvokeIfRequired_RunsTheActionOnTheControlFromAnotherThread()
         {
-            Form form = null;
-            var ready = new ManualResetEventSlim();
-            var ui = new Thread(() =>
+            using (var form = new Form())
             {
-                form = new Form();
-                form.Load += (s, e) => ready.Set();
-                Application.Run(form);
-            });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            Assert.True(ready.Wait(10000));
+                _ = form.Handle;
+                Form target = null;
+                var task = Task.Run(() => form.InvokeIfRequired(f => target = f));
+                while (!task.IsCompleted)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(10);
+                }
 
-            Form target = null;
-            form.InvokeIfRequired(f => target = f);
-            form.InvokeIfRequired(f => f.Close());
-            ui.Join(10000);
-
-            Assert.Same(form, target);
-            Assert.False(ui.IsAlive);
+                Assert.Same(form, target);
+            }
         }
 
         [Fact]

@@ -153,8 +153,15 @@ namespace DRAROTRO.PelteTix.AccountIntegrator.CloudConnector
             response.EnsureSuccessStatusCode();
             var deviceAuthorizationResponse = JsonConvert.DeserializeObject<DeviceAuthorizationResponse>(await response.Content.ReadAsStringAsync());
             // Opens the verification page with the code prefilled in the default browser; the user
-            // code is also shown in the dialog.
-            Process.Start(new ProcessStartInfo { FileName = deviceAuthorizationResponse.VerificationUriComplete, UseShellExecute = true });
+            // code is also shown in the dialog, so sign-in goes on when no browser can be opened.
+            try
+            {
+                Process.Start(new ProcessStartInfo { FileName = deviceAuthorizationResponse.VerificationUriComplete, UseShellExecute = true });
+            }
+            catch (System.ComponentModel.Win32Exception ex)
+            {
+                Trace.TraceWarning(ex.ToString());
+            }
 
             return deviceAuthorizationResponse;
         }

@@ -1,5 +1,8 @@
 using DRAROTRO.PelteTix.AccountIntegrator.CloudConnector.Entities;
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 
@@ -47,14 +50,33 @@ namespace DRAROTRO.PelteTix.AccountIntegrator.CloudConnector
             // and payment Key; company is unused here.
             var result = await Connector.GetAsync<AccountDocument>(string.Format("payroll/payments/{0}/downloadIntegrationData", payment.Id), subscription).ConfigureAwait(false);
 
-            return result;
+            return FillDimensions(result);
         }
 
         public async Task<AccountDocument> GetDocumentExAsync(Subscription subscription, Company company, Payment payment)
         {
             var result = await Connector.GetAsync<AccountDocument>(string.Format("payroll/payments/getIntegrationObject/{0}/{1}", company.Key, payment.Key), subscription).ConfigureAwait(false);
 
-            return result;
+            return FillDimensions(result);
+        }
+
+        /// <summary>
+        /// Fills each line's Dimensions from its dimensionSetJson. Lines with the same JSON share
+        /// one array, so the posting groups them as having the same dimensions.
+        /// </summary>
+        private static AccountDocument FillDimensions(AccountDocument document)
+        {
+            var dimensionSets = new Dictionary<string, Dimension[]>();
+            foreach (var line in document.JournalLines.Where(l => !string.IsNullOrWhiteSpace(l.dimensionSetJson)))
+            {
+                if (!dimensionSets.TryGetValue(line.dimensionSetJson, out var dimensions))
+                {
+                    dimensions = JsonConvert.DeserializeObject<Dimension[]>(line.dimensionSetJson);
+                    dimensionSets.Add(line.dimensionSetJson, dimensions);
+                }
+                line.Dimensions = dimensions;
+            }
+            return document;
         }
     }
 }
