@@ -7,11 +7,11 @@ namespace UpgradeHelpers.DB
 {
     public static class DbConnectionHelper
     {
-        public static int CommandTimeOut { get; set; } = 30;
+        private const int DefaultCommandTimeOut = 30;
 
         public static void ResetCommandTimeOut(DbCommand command)
         {
-            command.CommandTimeout = CommandTimeOut;
+            command.CommandTimeout = DefaultCommandTimeOut;
         }
     }
 

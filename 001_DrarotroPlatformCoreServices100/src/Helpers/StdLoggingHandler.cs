@@ -10,13 +10,13 @@ namespace Drarotro.Platform.Helpers
     {
         private static readonly object traceLock = new object();
 
-        public static string TraceFile { get; set; } = Path.Combine(Path.GetTempPath(), "Drarotro.Platform.trace.log");
+        private static readonly string traceFile = Path.Combine(Path.GetTempPath(), "Drarotro.Platform.trace.log");
 
         public static void FileTrace(string message)
         {
             lock (traceLock)
             {
-                File.AppendAllText(TraceFile, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} {message}{Environment.NewLine}");
+                File.AppendAllText(traceFile, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} {message}{Environment.NewLine}");
             }
         }
 
