@@ -1,13 +1,16 @@
 using System;
 using System.IO;
 using System.Linq;
-using Xunit;
+
+// Tests run one at a time: they share environment variables, and Windows Forms under Mono does not
+// bear message loops on several threads at once.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests
 {
     /// <summary>
     /// A fresh copy of the test ERP installation (Data/ErpV10), named by PERCURSOSGE100 as a real
-    /// install does. Tests that use it run one at a time.
+    /// install does.
     /// </summary>
     public sealed class ErpInstallation : IDisposable
     {
@@ -34,10 +37,5 @@ namespace Tests
             Environment.SetEnvironmentVariable("PERCURSOSGE100", null);
             Directory.Delete(Folder, true);
         }
-    }
-
-    [CollectionDefinition("Erp", DisableParallelization = true)]
-    public class ErpCollection
-    {
     }
 }

@@ -1,9 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
 
-// Windows Forms under Mono does not bear message loops on several threads at once.
-[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Tests
 {
     public static class FreePort

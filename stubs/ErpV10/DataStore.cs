@@ -16,7 +16,7 @@ namespace ErpV10StandIn
     {
         public static string InstanceFolder(int platformType, string instance)
         {
-            return RuntimeConfiguration.Platform((RuntimeConfiguration.EnumPlatformType)platformType).Instance(instance ?? "DEFAULT").Module("ADM").DataPath;
+            return RuntimeConfiguration.Platform((RuntimeConfiguration.EnumPlatformType)platformType).Instance(instance).Module("ADM").DataPath;
         }
 
         public static DataSet Load(string file)

@@ -19,7 +19,6 @@ using CloudEngine = DRAROTRO.PelteTix.AccountIntegrator.CloudConnector.Engine;
 
 namespace Tests.AccountIntegrator
 {
-    [Collection("Erp")]
     public class AccountIntegratorTests : IDisposable
     {
         private readonly ErpInstallation erp = new ErpInstallation();

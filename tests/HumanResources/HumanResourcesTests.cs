@@ -14,7 +14,6 @@ using Xunit;
 
 namespace Tests.HumanResources
 {
-    [Collection("Erp")]
     public class HumanResourcesTests : IDisposable
     {
         private readonly ErpInstallation erp = new ErpInstallation();
