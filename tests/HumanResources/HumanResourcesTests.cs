@@ -131,23 +131,33 @@ namespace Tests.HumanResources
         }
 
         [Fact]
-        public void EmployeesPage_PostsTheSelectedDifferencesAndKeepsTheAllowanceUpdate()
+        public void EmployeesPage_PostsTheDifferencesTickedInTheGridAndKeepsTheAllowanceUpdate()
         {
             using (var engine = Login())
             {
                 var context = LoadCompany(engine, true);
                 var page = new EmployeesPage(context);
-                new Form { Controls = { page } }.CreateControl();
                 page.ShowPage();
+                using var form = new Form { Controls = { page } };
+                form.Show();
 
+                // Untick F1 and tick F3 as a user does; the last edit is still open when posting.
+                var grid = page.Controls.OfType<DataGridView>().Single();
+                foreach (var row in new[] { 0, 2 })
+                {
+                    grid.CurrentCell = grid.Rows[row].Cells[nameof(Employee.Selected)];
+                    Assert.True(grid.BeginEdit(false));
+                    ((IDataGridViewEditingCell)grid.CurrentCell).EditingCellFormattedValue = row == 2;
+                }
+                Assert.True(grid.Rows[0].Cells[nameof(Employee.Nome)].ReadOnly);
                 Assert.True(page.CanGoNext());
 
                 Assert.Equal(1, page.InsertedCount);
                 var saved = engine.GetData(context.SelectedCompany, "SELECT * FROM AltMensaisRemuneracoes").Rows.Cast<DataRow>().Single();
-                Assert.Equal(new object[] { "F1", "R20", "1", "10.1", "4", "2025", "EUR" },
+                Assert.Equal(new object[] { "F3", "R20", "1", "-5", "4", "2025", "EUR" },
                     new[] { "Funcionario", "Remuneracao", "Periodo", "Valor", "Mes", "Ano", "Moeda" }.Select(c => saved[c]));
                 Assert.Contains("DELETE FROM AbonoFamiliaEscaloes WHERE Ano = 2025", erp.CompanyFile("DEMO"));
-                Assert.Contains("<Funcionario>F1</Funcionario>", erp.CompanyFile("DEMO"));
+                Assert.Contains("<Funcionario>F3</Funcionario>", erp.CompanyFile("DEMO"));
             }
         }
 

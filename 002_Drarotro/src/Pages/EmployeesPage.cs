@@ -29,6 +29,15 @@ namespace Drarotro.Pages
             bottom.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
             bottom.Controls.Add(new Label { Text = "Remuneração a inserir:", AutoSize = true, Anchor = AnchorStyles.Left });
             bottom.Controls.Add(cmbRemuneracao);
+            // Only the tick is editable. The columns are built on binding (under Mono again when the
+            // grid joins the form, read-only for a plain list), so this runs each time.
+            grid.DataBindingComplete += (s, e) =>
+            {
+                foreach (DataGridViewColumn column in grid.Columns)
+                {
+                    column.ReadOnly = column.DataPropertyName != nameof(Employee.Selected);
+                }
+            };
 
             this.Font = new Font("Tahoma", 8.25F);
             this.Size = new Size(500, 300);
@@ -44,10 +53,6 @@ namespace Drarotro.Pages
         public override void ShowPage()
         {
             grid.DataSource = _context.Employees;
-            foreach (DataGridViewColumn column in grid.Columns)
-            {
-                column.ReadOnly = column.DataPropertyName != nameof(Employee.Selected);
-            }
             cmbRemuneracao.DataSource = _context.Remuneracoes;
         }
 
