@@ -81,6 +81,11 @@ namespace DRAROTRO.HumanResources.DiferencasAbonoFamilia2025V10
             {
                 _current = previous;
                 MessageBox.Show(this, ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                // With no page shown yet there is none to stay on.
+                if (_current < 0)
+                {
+                    Close();
+                }
                 return;
             }
 
