@@ -197,6 +197,11 @@ namespace DRAROTRO.PelteTix.AccountIntegrator
                 UseWaitCursor = true;
                 await action();
             }
+            catch (CloudConnector.Connector.AccessException ex) when (ex.Message == new CloudConnector.Connector.AccessException().Message)
+            {
+                // Thrown without a message when the sign-in was cancelled or refused.
+                MessageBox.Show(this, "A autenticação no PelteTix não foi concluída.", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
             catch (Exception ex)
             {
                 System.Diagnostics.Trace.TraceError(ex.ToString());
