@@ -23,13 +23,22 @@ namespace Drarotro.Platform.CoreServices100
         public static void RunSync(Func<Task> task)
         {
             // Keeps the original parent id across nested calls rather than replacing it with the
-            // current thread's id.
+            // current thread's id. The pool thread's earlier value is put back afterwards, so a
+            // later caller on that thread does not inherit this one.
             int threadId = GetParentThreadReference();
 
             _taskFactory.StartNew<Task>(() =>
             {
+                var previous = Thread.GetData(Thread.GetNamedDataSlot("ParentThreadId"));
                 Thread.SetData(Thread.GetNamedDataSlot("ParentThreadId"), threadId);
-                return task();
+                try
+                {
+                    return task();
+                }
+                finally
+                {
+                    Thread.SetData(Thread.GetNamedDataSlot("ParentThreadId"), previous);
+                }
             }).Unwrap().GetAwaiter().GetResult();
         }
 
@@ -39,8 +48,16 @@ namespace Drarotro.Platform.CoreServices100
 
             return _taskFactory.StartNew<Task<TResult>>(() =>
             {
+                var previous = Thread.GetData(Thread.GetNamedDataSlot("ParentThreadId"));
                 Thread.SetData(Thread.GetNamedDataSlot("ParentThreadId"), threadId);
-                return task();
+                try
+                {
+                    return task();
+                }
+                finally
+                {
+                    Thread.SetData(Thread.GetNamedDataSlot("ParentThreadId"), previous);
+                }
             }).Unwrap<TResult>().GetAwaiter().GetResult();
         }
 

@@ -18,6 +18,8 @@ namespace Drarotro.Platform.CoreServices100
 
         private static MemoryCache cache;
 
+        private static readonly object cacheLock = new object();
+
         public static void Remove(string PartitionKey, string key)
         {
             // Creates the cache lazily on first use; if creation throws, Active is switched off
@@ -94,9 +96,12 @@ namespace Drarotro.Platform.CoreServices100
         {
             try
             {
-                if (Active && cache == null)
+                lock (cacheLock)
                 {
-                    cache = new MemoryCache(CACHENAME);
+                    if (Active && cache == null)
+                    {
+                        cache = new MemoryCache(CACHENAME);
+                    }
                 }
             }
             catch

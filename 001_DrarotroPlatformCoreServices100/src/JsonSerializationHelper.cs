@@ -208,13 +208,13 @@ namespace Drarotro.Platform.CoreServices100
             string strIgnores = string.Empty;
 
             // First is the first array element; an empty array gives null, which counts as empty
-            // here.
-            if (!arrAfter.First.IsNullOrEmpty() && arrAfter.First["PropExcluirLog"] != null && arrAfter.First["PropExcluirLog"].ToString().Length > 0)
+            // here. Arrays of strings or numbers carry no PropExcluirLog.
+            if (arrAfter.First is JObject && !arrAfter.First.IsNullOrEmpty() && arrAfter.First["PropExcluirLog"] != null && arrAfter.First["PropExcluirLog"].ToString().Length > 0)
             {
                 propSource = arrAfter;
                 strIgnores = arrAfter.First["PropExcluirLog"].ToString();
             }
-            else if (!arrBefore.First.IsNullOrEmpty() && arrBefore.First["PropExcluirLog"] != null && arrBefore.First["PropExcluirLog"].ToString().Length > 0)
+            else if (arrBefore.First is JObject && !arrBefore.First.IsNullOrEmpty() && arrBefore.First["PropExcluirLog"] != null && arrBefore.First["PropExcluirLog"].ToString().Length > 0)
             {
                 propSource = arrBefore;
                 strIgnores = arrBefore.First["PropExcluirLog"].ToString();
@@ -333,8 +333,8 @@ namespace Drarotro.Platform.CoreServices100
 
         /// <summary>
         /// Writes Ant/Act elements for differing scalars into root and returns the change kind. The
-        /// result reflects only the last scalar that differed, not nested objects or arrays. An
-        /// empty after object means a remove.
+        /// result reflects the last scalar or nested object that differed, not arrays. An empty
+        /// after object means a remove.
         /// </summary>
         private static enuTipoOp Compare(string elementName, XElement root, JObject objAfter, JObject objBefore, bool invertedSearch)
         {
@@ -364,7 +364,12 @@ namespace Drarotro.Platform.CoreServices100
                         var afterObj = item.Value as JObject;
 
                         AddEntityIgnoredProperties(beforeObj, afterObj);
-                        Compare(item.Key, root, afterObj, beforeObj, invertedSearch);
+                        var nestedOp = Compare(item.Key, root, afterObj, beforeObj, invertedSearch);
+
+                        if (nestedOp != enuTipoOp.enuNone)
+                        {
+                            tipoOp = nestedOp;
+                        }
                     }
                 }
                 else if (item.Value.Type == JTokenType.Array)
@@ -486,9 +491,7 @@ namespace Drarotro.Platform.CoreServices100
                     if (item != null && item.Type == JTokenType.Object)
                     {
                         XElement newRoot = new XElement(elementName);
-                        // Items beyond the length of the other array are never matched by key and
-                        // always count as added (or removed in the inverted pass).
-                        JObject matchingElement = (i < arrBefore.Count) ? GetMatchingElement(destinationArrayIndex, item, arrBefore) : new JObject();
+                        JObject matchingElement = GetMatchingElement(destinationArrayIndex, item, arrBefore);
 
                         InsertKeyAttributes(newRoot, item, matchingElement);
 
@@ -525,8 +528,13 @@ namespace Drarotro.Platform.CoreServices100
 
         private static string GetElementType(JArray arr)
         {
-            // Throws on an empty array or when the first element has no $type.
-            var type = arr.First["$type"].ToString();
+            // Returns "" for an empty array or when the first element is not an object with a
+            // $type, as in a list of strings or numbers.
+            var type = (arr.First as JObject)?["$type"]?.ToString();
+            if (type == null)
+            {
+                return string.Empty;
+            }
             type = type.Substring(type.IndexOf(".") + 1);
             return type.Substring(0, type.IndexOf(","));
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Linq;
 using Drarotro.Platform.CoreServices100;
 using Newtonsoft.Json.Linq;
@@ -22,6 +23,13 @@ namespace Tests.CoreServices
         public string PropExcluirLog { get; set; }
         public string EstadoBE { get; set; } = "ignored";
         public List<Line> Linhas { get; set; } = new List<Line>();
+        public Morada Morada { get; set; }
+        public List<string> Etiquetas { get; set; } = new List<string>();
+    }
+
+    public class Morada
+    {
+        public string Rua { get; set; }
     }
 
     public class SerializationTests
@@ -68,6 +76,30 @@ namespace Tests.CoreServices
             Assert.Contains(lines.Elements("Linhas"), l => (string)l.Attribute("_Id") == "1" && (string)l.Attribute("Op") == "M" && (string)l.Element("Valor").Element("Act") == "11");
             Assert.Contains(lines.Elements("Linhas"), l => (string)l.Attribute("_Id") == "3" && (string)l.Attribute("Op") == "A");
             Assert.Contains(lines.Elements("Linhas"), l => (string)l.Attribute("_Id") == "2" && (string)l.Attribute("Op") == "R");
+        }
+
+        [Fact]
+        public void GetDifferencesXml_LogsNestedObjectsAndLinesInsertedAtTheFront()
+        {
+            var original = NewDoc();
+            original.Morada = new Morada { Rua = "Velha" };
+            original.Etiquetas.Add("a");
+            var moved = NewDoc();
+            moved.Morada = new Morada { Rua = "Nova" };
+            moved.Etiquetas.Add("b");
+            var inserted = NewDoc();
+            inserted.Linhas.Insert(0, new Line { Id = 3, Valor = 30 });
+            inserted.Linhas[2].Valor = 21;
+
+            var doc = XElement.Parse(JsonSerializationHelper.GetDifferencesXml("Doc",
+                JsonSerializationHelper.SerializeToJObject(moved), JsonSerializationHelper.SerializeToJObject(original))).Element("Doc");
+            var lines = XElement.Parse(JsonSerializationHelper.GetDifferencesXml("Doc",
+                JsonSerializationHelper.SerializeToJObject(inserted), JsonSerializationHelper.SerializeToJObject(NewDoc()))).Element("Doc").Element("Linhas");
+
+            Assert.Equal("M", (string)doc.Attribute("Op"));
+            Assert.Equal("Nova", (string)doc.Element("Rua").Element("Act"));
+            Assert.Equal(new[] { "3 A", "2 M" }, lines.Elements("Linhas").Select(l => $"{(string)l.Attribute("_Id")} {(string)l.Attribute("Op")}"));
+            Assert.Equal("21", (string)lines.Elements("Linhas").Last().Element("Valor").Element("Act"));
         }
 
         [Fact]

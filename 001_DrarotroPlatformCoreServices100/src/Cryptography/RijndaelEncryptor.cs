@@ -107,15 +107,21 @@ namespace Drarotro.Platform.CoreServices100.Cryptography
             var rm = Rijndael.Create();
             var encryptedBytes = Convert.FromBase64String(text);
 
-            var ct = rm.CreateDecryptor(key, iv);
+            using var ct = rm.CreateDecryptor(key, iv);
 
-            var ms = new MemoryStream(encryptedBytes);
-            var cs = new CryptoStream(ms, ct, CryptoStreamMode.Read);
+            using var ms = new MemoryStream(encryptedBytes);
+            using var cs = new CryptoStream(ms, ct, CryptoStreamMode.Read);
 
             // The buffer is sized to the ciphertext length, which is at least the plaintext length
-            // after padding removal.
+            // after padding removal. Read may return fewer bytes than asked, so it is repeated
+            // until the end, and only the bytes read are decoded.
             var unEncryptedBytes = new byte[encryptedBytes.Length];
-            cs.Read(unEncryptedBytes, 0, unEncryptedBytes.Length);
+            int read, total = 0;
+            while ((read = cs.Read(unEncryptedBytes, total, unEncryptedBytes.Length - total)) > 0)
+            {
+                total += read;
+            }
+            Array.Resize(ref unEncryptedBytes, total);
             cs.Close();
             ms.Close();
 

@@ -78,7 +78,7 @@ namespace Drarotro.Platform.CoreServices100.FileSystem
 
             string nextLine;
             //Open the File
-            var sr = new StreamReader(fileName);
+            using var sr = new StreamReader(fileName);
             //Read each Line
             while ((nextLine = sr.ReadLine()) != null)
             {
@@ -101,7 +101,7 @@ namespace Drarotro.Platform.CoreServices100.FileSystem
 
             string nextLine;
             //Open the File
-            var sr = new StreamReader(fileName);
+            using var sr = new StreamReader(fileName);
             //Read each Line
             while ((nextLine = sr.ReadLine()) != null)
             {
@@ -121,7 +121,7 @@ namespace Drarotro.Platform.CoreServices100.FileSystem
         public void WriteFile(string fileName, string contents)
         {
             //Open the File
-            var sr = new StreamWriter(fileName);
+            using var sr = new StreamWriter(fileName);
             //Write the contents
             sr.Write(contents);
             //close
@@ -148,7 +148,8 @@ namespace Drarotro.Platform.CoreServices100.FileSystem
 
         /// <summary>
         /// Probes by opening with FileShare.None. Any sharing conflict raises IOException and
-        /// counts as locked. Other exceptions, such as access denied, propagate.
+        /// counts as locked. Other exceptions, such as access denied or a missing file or folder,
+        /// propagate.
         /// </summary>
         [ComVisible(true)]
         public bool FileLocked(string fileName)
@@ -160,7 +161,7 @@ namespace Drarotro.Platform.CoreServices100.FileSystem
                     stream.Close();
                 }
             }
-            catch (IOException ex)
+            catch (IOException ex) when (!(ex is FileNotFoundException || ex is DirectoryNotFoundException))
             {
                 StdLoggingHandler.FileTrace("Locked file found, session requires unique session folder");
                 StdLoggingHandler.FileTrace(ex);

@@ -60,16 +60,22 @@ namespace Drarotro.Platform.CoreServices100.Text {
 				else if (s[index]=='&') {
 					start = index;
 
-					if (index + 6 < s.Length && s.Substring(start,6) == "&nbsp;") {
+					if (index + 6 <= s.Length && s.Substring(start,6) == "&nbsp;") {
 						prefix +=  "&nbsp;";
 						index = index + 6;
+						// A space entity at the end of the input is emitted as an empty word so it is
+						// not lost.
+						if (index==s.Length) {
+							retVal.Add(new Word(string.Empty,prefix,string.Empty));
+							break;
+						}
 					}
 					else {
 						// Three- and two-digit numeric character references become standalone
 						// words that take the pending prefix.
 						Regex r = new Regex(@"&#[0-9]{3};");
 
-						if (index + 6 < s.Length && r.IsMatch(s.Substring(start,6))) {
+						if (index + 6 <= s.Length && r.IsMatch(s.Substring(start,6))) {
 							retVal.Add(new Word(s.Substring(start,6),prefix,string.Empty));
 							prefix = string.Empty;
 							index = index + 6;
@@ -77,7 +83,7 @@ namespace Drarotro.Platform.CoreServices100.Text {
 						else {
 							r = new Regex(@"&#[0-9]{2};");
 
-							if (index + 5 < s.Length && r.IsMatch(s.Substring(start,5))) {
+							if (index + 5 <= s.Length && r.IsMatch(s.Substring(start,5))) {
 								retVal.Add(new Word(s.Substring(start,5),prefix,string.Empty));
 								prefix = string.Empty;
 								index = index + 5;
