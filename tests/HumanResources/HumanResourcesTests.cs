@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Drarotro.Engines;
 using Drarotro.Entities;
@@ -115,6 +116,52 @@ namespace Tests.HumanResources
                 Assert.Equal("R20", context.Remuneracoes.Single().Codigo);
                 Assert.Throws<InvalidOperationException>(() => engine.GetData(context.SelectedCompany, "SELECT Texto FROM ComandosSQL"));
                 Assert.DoesNotContain("ComandosSQL", erp.CompanyFile("DEMO"));
+            }
+        }
+
+        /// <summary>
+        /// Holds the loading at its start until the test lets it go, and tells when it ended.
+        /// </summary>
+        private class HeldEngine : EngineV10
+        {
+            public readonly ManualResetEventSlim Started = new ManualResetEventSlim(), Go = new ManualResetEventSlim(), Ended = new ManualResetEventSlim();
+
+            public override void BeginTransaction(Company company)
+            {
+                Started.Set();
+                Go.Wait();
+                base.BeginTransaction(company);
+            }
+
+            public override void RollBackTransaction(Company company)
+            {
+                base.RollBackTransaction(company);
+                Ended.Set();
+            }
+        }
+
+        [Fact]
+        public void CompanySelect_DoesNotGoOnWhenTheProgressDialogIsClosedWhileLoading()
+        {
+            using (var engine = new HeldEngine())
+            {
+                engine.Initialize(Enums.LinhaProdutos.lpEmpresarial, "DEFAULT", 101);
+                engine.ValidateLogin("admin", "admin", false);
+                var context = new Context { Engine = engine };
+                var page = new CompanySelect(context);
+                page.ShowPage();
+                EventHandler close = (s, e) => { if (engine.Started.IsSet) Application.OpenForms.OfType<ProgressForm>().SingleOrDefault()?.Close(); };
+                Application.Idle += close;
+                try
+                {
+                    Assert.Throws<OperationCanceledException>(() => page.CanGoNext());
+                }
+                finally
+                {
+                    Application.Idle -= close;
+                    engine.Go.Set();
+                    Assert.True(engine.Ended.Wait(5000));
+                }
             }
         }
 

@@ -481,8 +481,8 @@ ORDER  BY F.Codigo
 
         #region IDisposable Support
         /// <summary>
-        /// Rolls back any transaction still open on each cached engine; the engines themselves are
-        /// not closed. Setting CollMotor to null makes a second call do nothing, and any later
+        /// Rolls back any transaction still open on each cached engine and closes its company.
+        /// Setting CollMotor to null makes a second call do nothing, and any later
         /// MotorLE call fails with NullReferenceException.
         /// </summary>
         public void Dispose()
@@ -495,6 +495,8 @@ ORDER  BY F.Codigo
                     {
                         motor.Value.DesfazTransaccao();
                     }
+
+                    motor.Value.FechaEmpresaTrabalho();
                 }
 
                 CollMotor = null;

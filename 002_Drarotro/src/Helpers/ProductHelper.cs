@@ -38,16 +38,16 @@ namespace Drarotro.Helpers
 
         public static List<string> GetInstances(int versao, Enums.LinhaProdutos linha)
         {
-            // Throws ArgumentNullException from ToList when no install path or runtime mapping
-            // exists for the line.
+            // Gives an empty list when no install path or runtime mapping exists for the line.
             if (versao == 101)
             {
-                return RegistryHelper.DrarotroInstancesV1010(linha)
+                return (RegistryHelper.DrarotroInstancesV1010(linha) ?? new string[0])
                     .ToList();
             }
             // The product key's subkeys are the instances; names containing SETUP in any case
             // are dropped.
-            return RegistryHelper.DrarotroKey(versao, linha).GetSubKeyNames()
+            using var productKey = RegistryHelper.DrarotroKey(versao, linha);
+            return productKey.GetSubKeyNames()
                 .Where(s => !s.ToUpper().Contains("SETUP"))
                 .ToList();
         }

@@ -13,6 +13,8 @@ namespace Drarotro.Helpers
     /// </summary>
     public static class RegistryHelper
     {
+        private static ResolveEventHandler instancesResolveHandler;
+
         /// <summary>
         /// The cast throws if the stored value is of another type; the default is returned only
         /// when the value name is absent, and null comes back when the key itself is missing.
@@ -74,7 +76,8 @@ namespace Drarotro.Helpers
         /// </summary>
         public static RegistryKey DrarotroInstanceKey(int ErpVersion, Enums.LinhaProdutos linha = Enums.LinhaProdutos.lpProfissional, string instancia = "DEFAULT")
         {
-            return DrarotroKey(ErpVersion, linha).OpenSubKey($"{instancia}\\");
+            using RegistryKey productKey = DrarotroKey(ErpVersion, linha);
+            return productKey.OpenSubKey($"{instancia}\\");
         }
 
         public static string GetEngineInstallPath(int erpVersion, Enums.LinhaProdutos linha = Enums.LinhaProdutos.lpProfissional, string instancia = "DEFAULT")
@@ -87,7 +90,8 @@ namespace Drarotro.Helpers
             }
 
             // Throws if the instance or its ADM subkey is missing, or if PERCURSOAPL is absent.
-            RegistryKey regKeyErpInstanceModuleAdm = DrarotroInstanceKey(erpVersion, linha, instancia).OpenSubKey("ADM");
+            using RegistryKey regKeyErpInstance = DrarotroInstanceKey(erpVersion, linha, instancia);
+            using RegistryKey regKeyErpInstanceModuleAdm = regKeyErpInstance.OpenSubKey("ADM");
             return regKeyErpInstanceModuleAdm.GetValue("PERCURSOAPL").ToString();
         }
 
@@ -184,7 +188,7 @@ namespace Drarotro.Helpers
         {
             try
             {
-                RegistryKey vKeyInstalacao = DrarotroKey(erpVersion, linha);
+                using RegistryKey vKeyInstalacao = DrarotroKey(erpVersion, linha);
 
                 if (vKeyInstalacao == null)
                 {
@@ -192,7 +196,7 @@ namespace Drarotro.Helpers
                 }
 
                 // Check TipoAmbiente
-                RegistryKey vKeyADMDefault = vKeyInstalacao.OpenSubKey(@"Default\ADM");
+                using RegistryKey vKeyADMDefault = vKeyInstalacao.OpenSubKey(@"Default\ADM");
                 // Without a Default\ADM key no filtering is done and every subkey is returned as
                 // an instance.
                 if (vKeyADMDefault != null)
@@ -244,9 +248,9 @@ namespace Drarotro.Helpers
                 return null;
             }
 
-            // Each call adds another resolve handler, and handlers are never removed, so repeated
-            // calls stack probes of the same folder.
-            AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
+            // The handler of an earlier call is replaced, so only one probes the folder.
+            AppDomain.CurrentDomain.AssemblyResolve -= instancesResolveHandler;
+            instancesResolveHandler = (sender, args) =>
             {
                 var name = new AssemblyName(args.Name);
                 var packagePath = Path.Combine(installPath, name.Name + ".dll");
@@ -260,6 +264,7 @@ namespace Drarotro.Helpers
 
                 return null;
             };
+            AppDomain.CurrentDomain.AssemblyResolve += instancesResolveHandler;
             // The runtime types are touched only inside this separate method, so the resolver is
             // in place before the JIT needs to load their assembly.
             return DrarotroInstancesV1010public(linha);

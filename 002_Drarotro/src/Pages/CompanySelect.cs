@@ -100,9 +100,11 @@ namespace Drarotro.Pages
                     }
                 }))
                 {
-                    if (frm.ShowDialog(this) != DialogResult.OK && frm.ex != null)
+                    // A dialog closed before the work ended recorded no exception, and the lists are
+                    // not complete either.
+                    if (frm.ShowDialog(this) != DialogResult.OK)
                     {
-                        throw frm.ex;
+                        throw frm.ex ?? new OperationCanceledException();
                     }
                 }
 
