@@ -170,8 +170,8 @@ namespace DRAROTRO.PelteTix.AccountIntegrator.CloudConnector
         {
             Console.WriteLine("Requesting access token...");
             var tokenEndpointUri = new Uri(new Uri(IdentityServerBaseAddress), "/connect/token");
-            // The server's interval is used for every wait; a slow_down reply does not lengthen
-            // it.
+            // The server's interval is used for every wait; each slow_down reply lengthens it by
+            // five seconds, as the device flow requires.
             var pollingDelay = authResponse.Interval;
 
             while (!cancelationsToken.IsCancellationRequested)
@@ -203,6 +203,10 @@ namespace DRAROTRO.PelteTix.AccountIntegrator.CloudConnector
                     if (tokenError.Error.Equals("authorization_pending") || tokenError.Error.Equals("slow_down"))
                     {
                         // continue polling
+                        if (tokenError.Error.Equals("slow_down"))
+                        {
+                            pollingDelay += 5;
+                        }
                         Console.WriteLine("{0}. Waiting...", tokenError.Error);
                         await Task.Delay(TimeSpan.FromSeconds(pollingDelay));
                     }
@@ -262,6 +266,9 @@ namespace DRAROTRO.PelteTix.AccountIntegrator.CloudConnector
         /// </summary>
         public async Task<T> GetAsync<T>(string endpoint)
         {
+            // A token obtained by this call is not replaced again on 401, so the call repeats at
+            // most once.
+            bool hadToken = await IsAuthenticatedAsync();
             await AuthenticationRequiredAsync();
 
             Console.WriteLine("Invoking the API...");
@@ -272,10 +279,10 @@ namespace DRAROTRO.PelteTix.AccountIntegrator.CloudConnector
 
             if (!httpResponse.IsSuccessStatusCode)
             {
-                if (httpResponse.StatusCode == HttpStatusCode.Unauthorized)
+                if (httpResponse.StatusCode == HttpStatusCode.Unauthorized && hadToken)
                 {
-                    // On 401 the token is dropped and the call repeats, which triggers a fresh
-                    // device login; repeated 401 replies recurse again each time.
+                    // On 401 a stored token is dropped and the call repeats, which triggers a
+                    // fresh device login; a 401 with that new token is reported below.
                     AuthToken = null;
                     return await GetAsync<T>(endpoint);
                 }
@@ -293,6 +300,7 @@ namespace DRAROTRO.PelteTix.AccountIntegrator.CloudConnector
 
         public async Task<T> GetAsync<T>(string endpoint, Subscription subscription)
         {
+            bool hadToken = await IsAuthenticatedAsync();
             await AuthenticationRequiredAsync();
 
             Console.WriteLine("Invoking the API...");
@@ -311,7 +319,7 @@ namespace DRAROTRO.PelteTix.AccountIntegrator.CloudConnector
 
             if (!httpResponse.IsSuccessStatusCode)
             {
-                if (httpResponse.StatusCode == HttpStatusCode.Unauthorized)
+                if (httpResponse.StatusCode == HttpStatusCode.Unauthorized && hadToken)
                 {
                     AuthToken = null;
                     return await GetAsync<T>(endpoint, subscription);

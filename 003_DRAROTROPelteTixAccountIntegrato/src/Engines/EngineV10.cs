@@ -149,7 +149,9 @@ namespace DRAROTRO.PelteTix.AccountIntegrator.Engines
             // reads it on every resolve.
             this.ErpInstallPath = product.Location;
 
-            // The handler is added on each call, so repeated calls add it more than once.
+            // Removed first, so repeated calls keep a single handler; a new delegate instance
+            // removes the registered one because delegates compare equal by target and method.
+            AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(AssemblyResolveHandler);
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(AssemblyResolveHandler);
 
             return GetInstancesInternal(product);
