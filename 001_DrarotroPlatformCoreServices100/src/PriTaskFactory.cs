@@ -6,7 +6,8 @@ namespace Drarotro.Platform.CoreServices100
 {
     /// <summary>
     /// Passes the creating thread's id to the new task through the "ParentThreadId" data slot, so
-    /// code inside the task can see where it came from.
+    /// code inside the task can see where it came from. The thread's earlier value is put back
+    /// when the task ends.
     /// </summary>
     public static class PriTaskFactory
     {
@@ -17,8 +18,16 @@ namespace Drarotro.Platform.CoreServices100
 
             return Task.Factory.StartNew(() =>
             {
+                var previous = Thread.GetData(Thread.GetNamedDataSlot("ParentThreadId"));
                 Thread.SetData(Thread.GetNamedDataSlot("ParentThreadId"), parentThreadId);
-                action.Invoke();
+                try
+                {
+                    action.Invoke();
+                }
+                finally
+                {
+                    Thread.SetData(Thread.GetNamedDataSlot("ParentThreadId"), previous);
+                }
             });
         }
 
@@ -31,8 +40,16 @@ namespace Drarotro.Platform.CoreServices100
 
             return new Task(() =>
             {
+                var previous = Thread.GetData(Thread.GetNamedDataSlot("ParentThreadId"));
                 Thread.SetData(Thread.GetNamedDataSlot("ParentThreadId"), parentThreadId);
-                action.Invoke();
+                try
+                {
+                    action.Invoke();
+                }
+                finally
+                {
+                    Thread.SetData(Thread.GetNamedDataSlot("ParentThreadId"), previous);
+                }
             });
         }
     }
