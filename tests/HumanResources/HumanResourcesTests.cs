@@ -150,15 +150,16 @@ namespace Tests.HumanResources
                 var context = new Context { Engine = engine };
                 var page = new CompanySelect(context);
                 page.ShowPage();
-                EventHandler close = (s, e) => { if (engine.Started.IsSet) Application.OpenForms.OfType<ProgressForm>().SingleOrDefault()?.Close(); };
-                Application.Idle += close;
+                using var timer = new System.Windows.Forms.Timer { Interval = 50 };
+                timer.Tick += (s, e) => { if (engine.Started.IsSet) Application.OpenForms.OfType<ProgressForm>().SingleOrDefault()?.Close(); };
+                timer.Start();
                 try
                 {
                     Assert.Throws<OperationCanceledException>(() => page.CanGoNext());
                 }
                 finally
                 {
-                    Application.Idle -= close;
+                    timer.Stop();
                     engine.Go.Set();
                     Assert.True(engine.Ended.Wait(5000));
                 }
