@@ -6,7 +6,7 @@ namespace Drarotro.Platform.CoreServices100
     [ClassInterface(ClassInterfaceType.None)]
     [ComSourceInterfaces(typeof(ISecurity))]
     [ComVisible(true)]
-    [Guid("0351433F-F397-4722-A67C-3114178E0F9C")]
+    [Guid(Guids.Security)]
     public class Security : ISecurity
     {
         [ComVisible(true)]

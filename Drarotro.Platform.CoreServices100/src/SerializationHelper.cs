@@ -53,8 +53,7 @@ namespace Drarotro.Platform.CoreServices100 {
                 service.Url = url;
                 service.Proxy = System.Net.WebRequest.GetSystemWebProxy();
                 service.Proxy.Credentials = System.Net.CredentialCache.DefaultCredentials;
-                var result = service.AutoLogin(requestXml);
-                return result;
+                return service.AutoLogin(requestXml);
             }
         }
     }
