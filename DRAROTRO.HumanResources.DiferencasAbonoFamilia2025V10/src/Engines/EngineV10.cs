@@ -193,7 +193,6 @@ namespace Drarotro.Engines
             Password = pwd;
 
             Plataforma = new StdPlatBS100.StdPlatBS();
-            StdBETransaccao Transaccao = new StdBE100.StdBETransaccao();
 
             StdBSConfApl Licence = new StdBSConfApl
             {

@@ -28,8 +28,8 @@ namespace Drarotro.Helpers
                         var erpInstallations = method.Invoke(null, null) as IEnumerable<DtoProduct>;
                         if (erpInstallations != null)
                         {
-                            foreach (var itemCompany in erpInstallations)
-                                yield return itemCompany;
+                            foreach (var product in erpInstallations)
+                                yield return product;
                         }
                     }
                 }

@@ -267,10 +267,10 @@ namespace Drarotro.Helpers
             AppDomain.CurrentDomain.AssemblyResolve += instancesResolveHandler;
             // The runtime types are touched only inside this separate method, so the resolver is
             // in place before the JIT needs to load their assembly.
-            return DrarotroInstancesV1010public(linha);
+            return DrarotroInstancesV1010FromRuntime(linha);
         }
 
-        private static string[] DrarotroInstancesV1010public(Enums.LinhaProdutos linha)
+        private static string[] DrarotroInstancesV1010FromRuntime(Enums.LinhaProdutos linha)
         {
             if (linha == Enums.LinhaProdutos.lpProfissional)
                 return RuntimeConfiguration.Platform(RuntimeConfiguration.EnumPlatformType.ProEmp).Instances.Select(l => l.Name).ToArray();
@@ -296,15 +296,15 @@ namespace Drarotro.Helpers
 
         private static RuntimeConfiguration.EnumPlatformType? GetPlatformType()
         {
-            var os = Environment.GetEnvironmentVariable("PERCURSOSGE100");
-            if (!string.IsNullOrWhiteSpace(os) && Directory.Exists(os))
+            var installPath = Environment.GetEnvironmentVariable("PERCURSOSGE100");
+            if (!string.IsNullOrWhiteSpace(installPath) && Directory.Exists(installPath))
             {
                 return RuntimeConfiguration.EnumPlatformType.OrgEmp;
             }
 
             // Unlike the SGE check, the SGP folder is not required to exist.
-            os = Environment.GetEnvironmentVariable("PERCURSOSGP100");
-            if (!string.IsNullOrWhiteSpace(os))
+            installPath = Environment.GetEnvironmentVariable("PERCURSOSGP100");
+            if (!string.IsNullOrWhiteSpace(installPath))
             {
                 return RuntimeConfiguration.EnumPlatformType.ProEmp;
             }
