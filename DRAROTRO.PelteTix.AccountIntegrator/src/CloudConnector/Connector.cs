@@ -129,7 +129,7 @@ namespace DRAROTRO.PelteTix.AccountIntegrator.CloudConnector
                 finally
                 {
                     if (authForm != null)
-                        ((IDisposable)authForm).Dispose();
+                        authForm.Dispose();
                 }
 
                 return result;
@@ -166,7 +166,7 @@ namespace DRAROTRO.PelteTix.AccountIntegrator.CloudConnector
             return deviceAuthorizationResponse;
         }
 
-        private async Task<TokenResponse> RequestAccessTokenAsync(HttpClient client, DeviceAuthorizationResponse authResponse, CancellationToken cancelationsToken)
+        private async Task<TokenResponse> RequestAccessTokenAsync(HttpClient client, DeviceAuthorizationResponse authResponse, CancellationToken cancellationToken)
         {
             Console.WriteLine("Requesting access token...");
             var tokenEndpointUri = new Uri(new Uri(IdentityServerBaseAddress), "/connect/token");
@@ -174,7 +174,7 @@ namespace DRAROTRO.PelteTix.AccountIntegrator.CloudConnector
             // five seconds, as the device flow requires.
             var pollingDelay = authResponse.Interval;
 
-            while (!cancelationsToken.IsCancellationRequested)
+            while (!cancellationToken.IsCancellationRequested)
             {
                 // request token
                 var request = new HttpRequestMessage(HttpMethod.Post, tokenEndpointUri)
@@ -287,8 +287,8 @@ namespace DRAROTRO.PelteTix.AccountIntegrator.CloudConnector
                     return await GetAsync<T>(endpoint);
                 }
 
-                // Throws for every status listed except 402, 405-free passthroughs 402, 407 and
-                // 505, which fall through and are read as the body.
+                // Throws for every status except 402, 407 and 505, which fall through and are
+                // read as the body.
                 await HandleUnsucessfullRequestAsync(httpResponse);
             }
 

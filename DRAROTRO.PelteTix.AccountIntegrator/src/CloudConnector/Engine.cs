@@ -23,25 +23,19 @@ namespace DRAROTRO.PelteTix.AccountIntegrator.CloudConnector
 
         public async Task<Subscription[]> GetSubscriptionsAsync()
         {
-            var result = await Connector.GetAsync<Subscription[]>("cmsSubscriptions/getSubscriptions").ConfigureAwait(false);
-
-            return result;
+            return await Connector.GetAsync<Subscription[]>("cmsSubscriptions/getSubscriptions").ConfigureAwait(false);
         }
 
         public async Task<Company[]> GetCompaniesAsync(Subscription subscription)
         {
-            var result = await Connector.GetAsync<Company[]>("corepatterns/companies", subscription).ConfigureAwait(false);
-
-            return result;
+            return await Connector.GetAsync<Company[]>("corepatterns/companies", subscription).ConfigureAwait(false);
         }
 
         public async Task<Payment[]> GetPaymentsAsync(Subscription subscription, Company company, DateTime period)
         {
             // Period is sent as year and month only, so any day of the given date is ignored; e.g.
             // 2024-03-17 requests payments for 3/2024.
-            var result = await Connector.GetAsync<Payment[]>(string.Format("payroll/payments/getPaymentsByPeriod/{0}/{1}/{2}", company.Key, period.Year, period.Month), subscription).ConfigureAwait(false);
-
-            return result;
+            return await Connector.GetAsync<Payment[]>(string.Format("payroll/payments/getPaymentsByPeriod/{0}/{1}/{2}", company.Key, period.Year, period.Month), subscription).ConfigureAwait(false);
         }
 
         public async Task<AccountDocument> GetDocumentAsync(Subscription subscription, Company company, Payment payment)

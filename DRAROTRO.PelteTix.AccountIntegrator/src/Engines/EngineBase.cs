@@ -181,51 +181,51 @@ namespace DRAROTRO.PelteTix.AccountIntegrator.Engines
                 return default(T);
             }
 
-            var tipoOriL = typeof(T);
+            var type = typeof(T);
             // Unwraps Nullable<T> so that int? is converted like int; the final cast then boxes it
             // back correctly.
-            tipoOriL = Nullable.GetUnderlyingType(tipoOriL) ?? tipoOriL;
+            type = Nullable.GetUnderlyingType(type) ?? type;
 
-            if (tipoOriL == typeof(short))
+            if (type == typeof(short))
             {
                 value = Convert.ToInt16(value);
             }
-            else if (tipoOriL == typeof(int))
+            else if (type == typeof(int))
             {
                 value = Convert.ToInt32(value);
             }
-            else if (tipoOriL == typeof(float))
+            else if (type == typeof(float))
             {
                 value = Convert.ToSingle(value);
             }
-            else if (tipoOriL == typeof(double))
+            else if (type == typeof(double))
             {
                 value = Convert.ToDouble(value);
             }
-            else if (tipoOriL == typeof(DateTime))
+            else if (type == typeof(DateTime))
             {
                 // Strings are parsed with the current culture, so a text date can read differently
                 // on machines with different regional settings.
                 value = Convert.ToDateTime(value);
             }
-            else if (tipoOriL == typeof(string))
+            else if (type == typeof(string))
             {
                 value = Convert.ToString(value);
             }
-            else if (tipoOriL == typeof(decimal))
+            else if (type == typeof(decimal))
             {
                 value = Convert.ToDecimal(value);
             }
-            else if (tipoOriL == typeof(byte))
+            else if (type == typeof(byte))
             {
                 value = Convert.ToByte(value);
             }
-            else if (tipoOriL == typeof(bool))
+            else if (type == typeof(bool))
             {
                 // A string must read "True" or "False"; numeric values convert as nonzero is true.
                 value = Convert.ToBoolean(value);
             }
-            else if (tipoOriL.IsEnum)
+            else if (type.IsEnum)
             {
                 // Enums are converted through int, so the value reaching the final cast is a boxed
                 // int; for enums whose underlying type is not int that cast throws.

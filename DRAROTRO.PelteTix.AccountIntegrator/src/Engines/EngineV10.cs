@@ -199,9 +199,9 @@ namespace DRAROTRO.PelteTix.AccountIntegrator.Engines
             {
                 Trace.TraceInformation("A aceder à plataforma...");
 
-                var tipoPlattaforma = (StdBE100.StdBETipos.EnumTipoPlataforma)Product.LinhaProduto.ToIntPlatFormType();
+                var tipoPlataforma = (StdBE100.StdBETipos.EnumTipoPlataforma)Product.LinhaProduto.ToIntPlatFormType();
 
-                Plataforma.AbrePlataforma(tipoPlattaforma, this.confApl);
+                Plataforma.AbrePlataforma(tipoPlataforma, this.confApl);
 
                 // AbrePlataforma can return without throwing and still leave the platform
                 // uninitialised, so the flag is checked explicitly.
