@@ -23,18 +23,18 @@ namespace Tests.AccountIntegrator
     {
         private readonly ErpInstallation erp = new ErpInstallation();
         private readonly PelteTixCloudStandIn.PelteTixCloudStandIn cloud = new PelteTixCloudStandIn.PelteTixCloudStandIn(FreePort.Next(), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "pelteTixCloud.json"));
-        private readonly Form window = new Form();
+        private readonly Form window = WindowsFormsThread.Run(() => new Form());
 
         public AccountIntegratorTests()
         {
-            _ = window.Handle;
+            WindowsFormsThread.Run(() => window.Handle);
             Settings.Default.Token = null;
         }
 
         public void Dispose()
         {
             cloud.Dispose();
-            window.Dispose();
+            WindowsFormsThread.Run(window.Dispose);
             erp.Dispose();
         }
 
@@ -47,10 +47,10 @@ namespace Tests.AccountIntegrator
         }
 
         /// <summary>
-        /// Runs a cloud call off this thread while this thread pumps the window's messages, as the
-        /// form's message loop does, so that the sign-in dialog can show.
+        /// Runs a cloud call off the forms thread while the forms thread pumps the window's messages, as
+        /// the form's message loop does, so that the sign-in dialog can show.
         /// </summary>
-        private static T Pump<T>(Func<Task<T>> call)
+        private static T Pump<T>(Func<Task<T>> call) => WindowsFormsThread.Run(() =>
         {
             var task = Task.Run(call);
             while (!task.IsCompleted)
@@ -59,7 +59,7 @@ namespace Tests.AccountIntegrator
                 Thread.Sleep(10);
             }
             return task.GetAwaiter().GetResult();
-        }
+        });
 
         private CloudEngine Cloud() => new CloudEngine(window, cloud.BaseAddress, cloud.BaseAddress);
 

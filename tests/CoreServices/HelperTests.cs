@@ -49,7 +49,7 @@ namespace Tests.CoreServices
         }
 
         [Fact]
-        public void InvokeIfRequired_RunsTheActionOnTheControlFromAnotherThread()
+        public void InvokeIfRequired_RunsTheActionOnTheControlFromAnotherThread() => WindowsFormsThread.Run(() =>
         {
             using (var form = new Form())
             {
@@ -64,7 +64,7 @@ namespace Tests.CoreServices
 
                 Assert.Same(form, target);
             }
-        }
+        });
 
         [Fact]
         public void ReadRegistryValue_ReturnsValueOrDefault()

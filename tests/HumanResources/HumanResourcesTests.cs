@@ -97,7 +97,7 @@ namespace Tests.HumanResources
         }
 
         [Fact]
-        public void CompanySelect_ListsHrCompaniesAndLoadsDifferencesInARolledBackTransaction()
+        public void CompanySelect_ListsHrCompaniesAndLoadsDifferencesInARolledBackTransaction() => WindowsFormsThread.Run(() =>
         {
             using (var engine = Login())
             {
@@ -117,7 +117,7 @@ namespace Tests.HumanResources
                 Assert.Throws<InvalidOperationException>(() => engine.GetData(context.SelectedCompany, "SELECT Texto FROM ComandosSQL"));
                 Assert.DoesNotContain("ComandosSQL", erp.CompanyFile("DEMO"));
             }
-        }
+        });
 
         /// <summary>
         /// Holds the loading at its start until the test lets it go, and tells when it ended.
@@ -141,7 +141,7 @@ namespace Tests.HumanResources
         }
 
         [Fact]
-        public void CompanySelect_DoesNotGoOnWhenTheProgressDialogIsClosedWhileLoading()
+        public void CompanySelect_DoesNotGoOnWhenTheProgressDialogIsClosedWhileLoading() => WindowsFormsThread.Run(() =>
         {
             using (var engine = new HeldEngine())
             {
@@ -164,10 +164,10 @@ namespace Tests.HumanResources
                     Assert.True(engine.Ended.Wait(5000));
                 }
             }
-        }
+        });
 
         [Fact]
-        public void CompanySelect_RefusesInvalidPeriods()
+        public void CompanySelect_RefusesInvalidPeriods() => WindowsFormsThread.Run(() =>
         {
             var page = new CompanySelect(new Context());
             Find<DateTimePicker>(page, "dtpPeriodoInicial").Value = new DateTime(2025, 4, 1);
@@ -176,10 +176,10 @@ namespace Tests.HumanResources
             Find<DateTimePicker>(page, "dtpPeriodoInicial").Value = new DateTime(2025, 1, 1);
             Find<DateTimePicker>(page, "dtpMesAltMes").Value = new DateTime(2025, 3, 1);
             Assert.Equal("Período para inserção de remuneração inválido.", Assert.Throws<Exception>(() => page.CanGoNext()).Message);
-        }
+        });
 
         [Fact]
-        public void EmployeesPage_PostsTheDifferencesTickedInTheGridAndKeepsTheAllowanceUpdate()
+        public void EmployeesPage_PostsTheDifferencesTickedInTheGridAndKeepsTheAllowanceUpdate() => WindowsFormsThread.Run(() =>
         {
             using (var engine = Login())
             {
@@ -207,10 +207,10 @@ namespace Tests.HumanResources
                 Assert.Contains("DELETE FROM AbonoFamiliaEscaloes WHERE Ano = 2025", erp.CompanyFile("DEMO"));
                 Assert.Contains("<Funcionario>F3</Funcionario>", erp.CompanyFile("DEMO"));
             }
-        }
+        });
 
         [Fact]
-        public void EmployeesPage_RollsBackWhenAnEarningFails()
+        public void EmployeesPage_RollsBackWhenAnEarningFails() => WindowsFormsThread.Run(() =>
         {
             using (var engine = Login())
             {
@@ -225,10 +225,10 @@ namespace Tests.HumanResources
                 Assert.DoesNotContain("AltMensaisRemuneracoes", erp.CompanyFile("DEMO"));
                 Assert.Throws<InvalidOperationException>(() => engine.GetData(context.SelectedCompany, "SELECT * FROM AltMensaisRemuneracoes"));
             }
-        }
+        });
 
         [Fact]
-        public void GetEmployees_ReportsProgressUpToAHundredAndCancels()
+        public void GetEmployees_ReportsProgressUpToAHundredAndCancels() => WindowsFormsThread.Run(() =>
         {
             using (var engine = Login())
             {
@@ -243,7 +243,7 @@ namespace Tests.HumanResources
                 Assert.NotEqual(DialogResult.OK, form.ShowDialog());
                 Assert.IsType<OperationCanceledException>(form.ex);
             }
-        }
+        });
 
         public class Row
         {
